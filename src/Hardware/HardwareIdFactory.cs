@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace FenriZo.Hardware
 {
@@ -25,6 +27,18 @@ namespace FenriZo.Hardware
             {
                 throw new PlatformNotSupportedException("The current operating system is not supported for hardware ID generation.");
             }
+        }
+
+        /// <summary>
+        /// Hardware ID from the machine's identifier
+        /// </summary>
+        /// <param name="identifier">The machine's own identifier</param>
+        /// <param name="raw">true - the identifier itself; false - uppercase hex SHA-256 of the identifier followed by the salt</param>
+        internal static string HardwareID(string identifier, bool raw)
+        {
+            if (raw)
+                return identifier;
+            return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(identifier + strDefaultHardwareIDSalt)));
         }
     }
 }

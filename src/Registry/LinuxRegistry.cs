@@ -74,6 +74,7 @@ namespace FenriZo.Registry
         {
             try
             {
+                File.Delete(Path.Combine(baseDirectory, valueName));
                 string jsonFilePath = Path.Combine(baseDirectory, keyPath.Replace("/", "_") + ".json");
                 if (File.Exists(jsonFilePath))
                 {
