@@ -208,19 +208,43 @@ namespace FenriZo.TLLInterface
                 {
                     LastVerificationResult = result;
                     LastVerificationResult = "OK";
+                    ReportToTLLInsights(sLic);
                     return true;
                 }
                 else
                 {
                     LastVerificationResult = result;
+                    ReportToTLLInsights(sLic);
                     return false;
                 }
             }
             else
             {
                 LastVerificationResult = "License in registry not present.";
+                ReportToTLLInsights(null);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Report the result of the license check to TLL Insights as TLLInsights sets it
+        /// </summary>
+        /// <param name="sLic">The stored license in base64; null when none is stored</param>
+        void ReportToTLLInsights(string sLic)
+        {
+            if (TLLInsights.DisableTLLInsights)
+                return;
+            if (sLic == null)
+            {
+                if (TLLInsights.MakeTLLInsightsRequestSynchronous)
+                    Telemetry.SendStartupPingSynchronously();
+                else
+                    Telemetry.AsyncSendStartupPing();
+            }
+            else if (TLLInsights.MakeTLLInsightsRequestSynchronous)
+                Telemetry.SendPingSynchronously(sLic, LastVerificationResult, objChunk.ObfuscationPass);
+            else
+                Telemetry.AsyncSendPing(sLic, LastVerificationResult, objChunk.ObfuscationPass);
         }
 
         //------------------------------------------------------ REGISTRY AND REGISTRATION OPERATIONS
