@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using FenriZo;
@@ -11,12 +12,12 @@ using Xunit;
 namespace FenriZoTests
 {
     /// <summary>
-    /// The vendor side as far as the tests need it: a public key whose private key is kept nowhere,
+    /// The vendor side as far as the tests need it: the example's public key, whose private key is kept nowhere,
     /// init chunks, the obfuscation format, and licences signed by another key
     /// </summary>
     static class TestVendor
     {
-        public const string PublicKey = "<RSAKeyValue><Modulus>6tnHEOWCGYNWMrQBV68alGsK0qrkmDTl52dC5UqgVMldLivcgFZ6X7rpucjLE5obU65407lV2hn9AGzq18XroiPFhEXjpvRZsZSxtD7PqA6UbHf6emeIuCIBzHj41AnhGVWd0WI8nj/0DA/QdzksRiEC6K3Mk/OacYTyB0c3uL9IV+MjKkneMUZrZSDSkecASWmlwaYVDgT+WeMnjPQy3mvV53ZhfDWCRKYWbxVMa/hbMZIo2WRZKp3UmNcJzIZ2fMBfDgFlc4TafyPlrdXdNi3H78l7nl2RvofxL4NlQrLGHKTORscqVMk2AnpM9lRwyrgHhBu8lYGSClNFTtOsVQ==</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
+        public static readonly string PublicKey = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "vendor-public-key.xml"));
         public const string ObfuscationPass = "test obfuscation password";
 
         /// <summary>
