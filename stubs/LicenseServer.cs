@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -41,7 +42,7 @@ namespace Stubs
         }
 
         /// <summary>
-        /// The query strings of the licence server requests and the bodies of the pings received so far
+        /// The decoded query fields of the licence server requests, joined by &amp;, and the bodies of the pings received so far
         /// </summary>
         public string[] Requests
         {
@@ -85,7 +86,7 @@ namespace Stubs
         void Answer(HttpListenerContext context)
         {
             string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-            string query = Uri.UnescapeDataString(context.Request.Url.Query.TrimStart('?'));
+            string[] fields = context.Request.QueryString.AllKeys.Select(k => k + "=" + context.Request.QueryString[k]).ToArray();
             string answer;
             if (context.Request.HttpMethod == "POST" && body.StartsWith("tdata="))
             {
@@ -95,8 +96,8 @@ namespace Stubs
             }
             else if (context.Request.QueryString["qt"] != null)
             {
-                Console.WriteLine("Licence server query: " + string.Join(" | ", query.Split('&')));
-                Keep(query);
+                Console.WriteLine("Licence server query: " + string.Join(" | ", fields));
+                Keep(string.Join("&", fields));
                 answer = "No customer record was found.";
             }
             else

@@ -59,8 +59,11 @@ namespace FenriZo.Registry
                 string jsonFilePath = Path.Combine(baseDirectory, keyPath.Replace("/", "_") + ".json");
                 if (File.Exists(jsonFilePath))
                 {
-                    var registryData = JsonSerializer.Deserialize<Dictionary<string, object>>(File.ReadAllText(jsonFilePath));
-                    return registryData != null && registryData.ContainsKey(valueName) ? registryData[valueName] : defaultValue;
+                    var registryData = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(jsonFilePath));
+                    if (registryData == null || !registryData.ContainsKey(valueName))
+                        return defaultValue;
+                    //give back the stored type as the Windows registry does: integers as int, the rest as string
+                    return registryData[valueName].ValueKind == JsonValueKind.Number ? registryData[valueName].GetInt32() : registryData[valueName].GetString();
                 }
                 return defaultValue;
             }

@@ -27,7 +27,10 @@ namespace FenriZo.Registry
         {
             try
             {
-                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(keyPath, writable: true) ?? Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyPath, writable: true))
+                //the key path starts with the hive, e.g. HKEY_CURRENT_USER\Software\Vendor, as in SetValue and GetValue
+                int split = keyPath.IndexOf('\\');
+                RegistryHive hive = System.Enum.Parse<RegistryHive>(keyPath.Substring(5, split - 5).Replace("_", ""), true);
+                using (var key = RegistryKey.OpenBaseKey(hive, RegistryView.Default).OpenSubKey(keyPath.Substring(split + 1), writable: true))
                 {
                     if (key == null) return false;
                     key.DeleteValue(valueName);

@@ -356,7 +356,7 @@ namespace FenriZo.TLLInterface
                 + "&hostname=" + GetLocalHostName();
 
             if (Email != "")
-                Post += "&email=" + Email;
+                Post += "&email=" + WebUtility.UrlEncode(Email);
 
             string Res = WebRequestManager.MakeRequest(objChunk.APIURL, Post, "error|");
             
@@ -433,10 +433,10 @@ namespace FenriZo.TLLInterface
         public string ActivateSerial(string serial, string name = "", string surname = "", string email = "")
         {
             string Post = "qt=activate-serial&hwid=" + HWID.ActualHardwareID(false)
-                + "&serial=" + serial
-                + "&cname=" + name
-                + "&csurname=" + surname
-                + "&cemail=" + email;
+                + "&serial=" + WebUtility.UrlEncode(serial)
+                + "&cname=" + WebUtility.UrlEncode(name)
+                + "&csurname=" + WebUtility.UrlEncode(surname)
+                + "&cemail=" + WebUtility.UrlEncode(email);
                 Post += "&hostname=" + GetLocalHostName();
 
             string Res = WebRequestManager.MakeRequest(objChunk.APIURL, Post, "error|");
@@ -542,7 +542,7 @@ namespace FenriZo.TLLInterface
                 + "&productid=" + objChunk.ProductID.ToString()
                 + "&lstatus=" + strLStatus
                 + "&version=" + strVersion
-                + "&note=" + LocalUsageStatus;
+                + "&note=" + WebUtility.UrlEncode(LocalUsageStatus);
 
             WebRequestManager.MakeRequest(objChunk.APIURL, Post, "error|");
         }
@@ -560,7 +560,10 @@ namespace FenriZo.TLLInterface
         {
             try
             {
-                registry.DeleteValue(objChunk.RegistryKey.Substring(1), objChunk.RegistryValueName);
+                if ((objChunk.LicenseFilePath != "")&&(objChunk.LicenseFilePath != null))
+                    System.IO.File.Delete(CurrentLicenseFilePath);
+                else
+                    registry.DeleteValue(objChunk.LicenseRegistryFullPath, objChunk.RegistryValueName);
                 return true;
             }
             catch (Exception)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.Serialization.Json;
 using System.Text;
+using FenriZo.Registry;
 using FenriZo.TLLInterface;
 using Xunit;
 
@@ -72,6 +73,19 @@ namespace FenriZoTests
             Assert.Equal("The license signature is invalid.", tll.LastVerificationResult);
             Assert.Null(tll.MyLicense);
             Directory.Delete(Path.Combine(root, folder), true);
+        }
+
+        [Fact]
+        public void LinuxRegistryGivesBackStoredStringsAndIntegers()
+        {
+            LinuxRegistry registry = new LinuxRegistry("");
+            Assert.True(registry.SetValue("Software/FenriZoTests", "Name", "Ann"));
+            Assert.True(registry.SetValue("Software/FenriZoTests", "Count", 3));
+
+            Assert.Equal("Ann", (string)registry.GetValue("Software/FenriZoTests", "Name", null));
+            Assert.Equal(3, (int)registry.GetValue("Software/FenriZoTests", "Count", 0));
+            Assert.True(registry.DeleteValue("Software/FenriZoTests", "Count"));
+            Assert.Equal(0, registry.GetValue("Software/FenriZoTests", "Count", 0));
         }
 
         [Fact]

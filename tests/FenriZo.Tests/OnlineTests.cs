@@ -73,13 +73,13 @@ namespace FenriZoTests
             TLLInterface tll = new TLLInterface(TestVendor.Chunk(url));
             string hwid = "hwid=" + tll.GetActualHardwareID();
 
-            Assert.Equal(Refusal, tll.ActivateTrial("user@example.com"));
+            Assert.Equal(Refusal, tll.ActivateTrial("user+tag@example.com"));
             Assert.Equal(Refusal, tll.ActivateHWID());
-            Assert.Equal(Refusal, tll.ActivateSerial("SERIAL-1", "Ann", "Smith"));
+            Assert.Equal(Refusal, tll.ActivateSerial("SERIAL+1=2", "Ann & Bob", "Smith", "ann@example.com"));
             Assert.Equal(Refusal, tll.DeactivateLicense());
-            Assert.True(Received("qt=activate-trial&" + hwid, "productid=7", "email=user@example.com"));
+            Assert.True(Received("qt=activate-trial&" + hwid, "productid=7", "email=user+tag@example.com"));
             Assert.True(Received("qt=activate-hwid&" + hwid));
-            Assert.True(Received("qt=activate-serial&" + hwid, "serial=SERIAL-1"));
+            Assert.True(Received("qt=activate-serial&" + hwid, "&serial=SERIAL+1=2&cname=Ann & Bob&csurname=Smith&cemail=ann@example.com&"));
             Assert.True(Received("qt=deactivate-license&" + hwid));
         }
 
@@ -101,6 +101,12 @@ namespace FenriZoTests
             Assert.False(tll.OnlineRevocationCheck());
             Assert.False(tll.IsLicenseValid());
             Assert.Equal("License in registry not present.", tll.LastVerificationResult);
+
+            TLLInitChunk chunk = TestVendor.Chunk(url);
+            chunk.LicenseFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".lic");
+            File.WriteAllBytes(chunk.LicenseFilePath, TestVendor.ForeignLicence("another machine"));
+            Assert.False(new TLLInterface(chunk).OnlineRevocationCheck());
+            Assert.False(File.Exists(chunk.LicenseFilePath));
         }
 
         [Fact]
@@ -109,9 +115,9 @@ namespace FenriZoTests
             TLLInterface tll = new TLLInterface(TestVendor.Chunk(url));
             string hwid = "hwid=" + tll.GetActualHardwareID();
 
-            tll.AsyncSendUsageInfo("started");
+            tll.AsyncSendUsageInfo("started & running");
             tll.AsyncSilentReactivation();
-            Assert.True(Received("qt=startup-tracking&" + hwid, "lstatus=No license present", "note=started"));
+            Assert.True(Received("qt=startup-tracking&" + hwid, "lstatus=No license present", "note=started & running"));
             Assert.True(Received("qt=activate-hwid&" + hwid));
         }
 
