@@ -86,7 +86,6 @@ namespace Stubs
         void Answer(HttpListenerContext context)
         {
             string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-            string[] fields = context.Request.QueryString.AllKeys.Select(k => k + "=" + context.Request.QueryString[k]).ToArray();
             string answer;
             if (context.Request.HttpMethod == "POST" && body.StartsWith("tdata="))
             {
@@ -96,6 +95,7 @@ namespace Stubs
             }
             else if (context.Request.QueryString["qt"] != null)
             {
+                string[] fields = context.Request.QueryString.AllKeys.Select(k => k + "=" + context.Request.QueryString[k]).ToArray();
                 Console.WriteLine("Licence server query: " + string.Join(" | ", fields));
                 Keep(string.Join("&", fields));
                 answer = "No customer record was found.";

@@ -60,10 +60,10 @@ namespace FenriZo.Registry
                 if (File.Exists(jsonFilePath))
                 {
                     var registryData = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(jsonFilePath));
-                    if (registryData == null || !registryData.ContainsKey(valueName))
+                    if (registryData == null || !registryData.TryGetValue(valueName, out JsonElement value))
                         return defaultValue;
                     //give back the stored type as the Windows registry does: integers as int, the rest as string
-                    return registryData[valueName].ValueKind == JsonValueKind.Number ? registryData[valueName].GetInt32() : registryData[valueName].GetString();
+                    return value.ValueKind == JsonValueKind.Number ? value.GetInt32() : value.GetString();
                 }
                 return defaultValue;
             }
