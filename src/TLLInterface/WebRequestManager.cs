@@ -17,8 +17,7 @@ namespace FenriZo.TLLInterface
                 HttpResponseMessage response = _httpClient.GetAsync(fullUrl).GetAwaiter().GetResult();
                 response.EnsureSuccessStatusCode();
 
-                var reader = response.Content.ReadAsStringAsync().GetAwaiter();
-                return reader.GetResult().Trim();
+                return response.Content.ReadAsStringAsync().GetAwaiter().GetResult().Trim();
             }
             catch (Exception e)
             {
@@ -34,8 +33,7 @@ namespace FenriZo.TLLInterface
                 HttpResponseMessage response = _httpClient.PostAsync(url, content).GetAwaiter().GetResult();
                 response.EnsureSuccessStatusCode();
 
-                var reader = response.Content.ReadAsStringAsync().GetAwaiter();
-                return reader.GetResult().Trim();
+                return response.Content.ReadAsStringAsync().GetAwaiter().GetResult().Trim();
             }
             catch (Exception e)
             {
