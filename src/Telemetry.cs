@@ -75,7 +75,7 @@ namespace FenriZo
 
 #region private
 
-        static IHardwareIdProvider hwd = HardwareIdFactory.CreateProvider();
+        static IHardwareIdProvider hardwareIdProvider = HardwareIdFactory.CreateProvider();
 
         private static void SendPing()
         {
@@ -115,7 +115,7 @@ namespace FenriZo
                     AssemblyHash = "Hash unknown: " + e.Message;
                 }
 
-                string MySpecifiedHardwareID = hwd.ActualHardwareID(false); //specified hardware id
+                string MySpecifiedHardwareID = hardwareIdProvider.ActualHardwareID(false); //specified hardware id
 
                 string PingVersion = "PV2";
 
